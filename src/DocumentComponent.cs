@@ -84,6 +84,7 @@ namespace Welvotec.DocumentComponent
                             var result = MessageBox.Show(text, caption, MessageBoxButtons.YesNo);
                             if (result == DialogResult.Yes)
                             {
+                                uploader.AllUploadsFinished += total => { if (total == 0) EditFinishedHandler(file, false); };
                                 uploader.UploadFile(Path.Combine(Path.GetTempPath(), file));
                             }
                             else
@@ -102,6 +103,7 @@ namespace Welvotec.DocumentComponent
             downloader.DownloadFinished += (DownloadFinishedEventHandler)DownloadFinishedHandler;
             downloader.DownloadProgress += (DownloadProgressEventHandler)DownloadProgressHandler;
             downloader.DownloadFinished += (file, num, total) => editHelper.Edit(file);
+            downloader.DownloadFailed += (file, num, total) => EditFinishedHandler(file, false);
 
             downloader.DownloadFile(downUrl);
         }

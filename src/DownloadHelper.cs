@@ -9,6 +9,7 @@ namespace Welvotec.DocumentComponent
         public event DownloadStartedEventHandler DownloadStarted;
         public event DownloadProgressEventHandler DownloadProgress;
         public event DownloadFinishedEventHandler DownloadFinished;
+        public event DownloadFinishedEventHandler DownloadFailed;
 
         // Downloads url into the temp folder under the last segment of its path.
         public void DownloadFile(string url)
@@ -26,6 +27,8 @@ namespace Welvotec.DocumentComponent
                     client.Dispose();
                     if (e.Error == null && DownloadFinished != null)
                         DownloadFinished(name, 1, 1);
+                    else if (e.Error != null && DownloadFailed != null)
+                        DownloadFailed(name, 1, 1);
                 };
 
             if (DownloadStarted != null)

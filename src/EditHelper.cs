@@ -40,6 +40,7 @@ namespace Welvotec.DocumentComponent
             ThreadPool.QueueUserWorkItem(state =>
                 {
                     var exited = editor.WaitForExit(timeout);
+                    editor.Dispose();
                     operation.PostOperationCompleted(done =>
                         {
                             if (!exited)

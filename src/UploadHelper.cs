@@ -26,16 +26,16 @@ namespace Welvotec.DocumentComponent
         // Posts the files one after another; each WebClient call reports back on the caller's context.
         public void UploadFiles(string[] files)
         {
-            Upload(files, 0);
+            Upload(files, 0, 0);
         }
 
-        private void Upload(string[] files, int index)
+        private void Upload(string[] files, int index, int uploaded)
         {
             var total = files.Length;
             if (index == total)
             {
                 if (AllUploadsFinished != null)
-                    AllUploadsFinished(total);
+                    AllUploadsFinished(uploaded);
                 return;
             }
 
@@ -52,7 +52,7 @@ namespace Welvotec.DocumentComponent
                     client.Dispose();
                     if (e.Error == null && UploadFinished != null)
                         UploadFinished(name, num, total);
-                    Upload(files, num);
+                    Upload(files, num, e.Error == null ? uploaded + 1 : uploaded);
                 };
 
             if (UploadStarted != null)

@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for the web application that the page belongs to. Stores each file POSTed to it as
-multipart/form-data under its own name in FOLDER, and serves FOLDER's files on GET.
+"""Stand-in for the page's web application: stores each file POSTed to it as multipart/form-data
+under its own name in FOLDER, and serves FOLDER's files on GET.
 Usage: python3 stubs/fileserver.py PORT FOLDER"""
 import email, email.policy, functools, os, sys
 from http.server import SimpleHTTPRequestHandler, ThreadingHTTPServer

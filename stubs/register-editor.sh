@@ -1,6 +1,6 @@
 #!/bin/sh
-# Registers the stand-in editor (stubs/editor.sh) as the "open" command for .txt files, in the
-# Mono registry that Registry.ClassesRoot reads, as the desktop's file association does on Windows.
+# Registers stubs/editor.sh as the "open" command for .txt files in the Mono registry that
+# Registry.ClassesRoot reads, as the desktop's file association does on Windows.
 root=${MONO_REGISTRY_PATH:-/etc/mono/registry}/ClassesRoot
 editor=$(cd "$(dirname "$0")" && pwd)/editor.sh
 mkdir -p "$root/.txt" "$root/txtfile/shell/open/command"

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Welvotec.DocumentComponent.Tests
 {
-    // The jobs as the page calls them, against the stand-in server and editor of stubs/; the test answers the dialogs.
+    // The jobs as the page calls them, against the stand-ins of stubs/.
     public class DocumentComponentTests : IDisposable
     {
         private const string Url = "http://127.0.0.1:18080/";
@@ -80,7 +80,7 @@ namespace Welvotec.DocumentComponent.Tests
 
             Run(new UploadHelper(Url), uploader => uploader.UploadFiles(new[] { "missing.txt", Picked }), "AllUploadsFinished");
 
-            Assert.Equal(new[] { "UploadStarted missing.txt 1 2", "UploadStarted doc.txt 2 2", "UploadFinished doc.txt 2 2", "AllUploadsFinished 2" },
+            Assert.Equal(new[] { "UploadStarted missing.txt 1 2", "UploadStarted doc.txt 2 2", "UploadFinished doc.txt 2 2", "AllUploadsFinished 1" },
                 events.Where(e => !e.Contains("Progress")));
             Assert.Equal("second", File.ReadAllText(uploaded));
         }
@@ -99,14 +99,15 @@ namespace Welvotec.DocumentComponent.Tests
         }
 
         [Theory]
-        [InlineData("Yes", null)]
-        [InlineData("No", " changed")]
-        public void EditUploadsNothingWhenUnchangedOrRefused(string button, string change)
+        [InlineData("Yes", null, "doc.txt")]
+        [InlineData("No", " changed", "doc.txt")]
+        [InlineData("Yes", null, "missing.txt")]
+        public void EditUploadsNothingWhenUnchangedRefusedOrNotDownloaded(string button, string change, string document)
         {
-            Edit(button, change);
+            Edit(button, change, document);
 
             Assert.Equal("text", File.ReadAllText(uploaded));
-            Assert.Equal("EditFinished doc.txt False", events.Last());
+            Assert.Equal("EditFinished " + document + " False", events.Last());
             Assert.DoesNotContain(events, e => e.StartsWith("Upload"));
         }
 
@@ -120,17 +121,17 @@ namespace Welvotec.DocumentComponent.Tests
             Assert.Equal(new[] { "EditStarting doc.txt", "EditStarted doc.txt", "EditTimedOut doc.txt" }, events);
         }
 
-        // Edits the served "text" with the stand-in editor appending change, when given; button answers the upload question.
-        private void Edit(string button, string change)
+        // Edits document, served doc.txt being "text", with the stand-in editor appending change, when given; button answers the upload question.
+        private void Edit(string button, string change, string document = "doc.txt")
         {
             File.WriteAllText(uploaded, "text");
             Environment.SetEnvironmentVariable("EDITOR_APPEND", change);
-            Run(new DocumentComponent(), component => component.Edit(Url + "doc.txt", Url), "EditFinished", button);
+            Run(new DocumentComponent(), component => component.Edit(Url + document, Url), "EditFinished", button);
             Environment.SetEnvironmentVariable("EDITOR_APPEND", null);
         }
 
-        // Records every event of source, then makes the call with a message loop running until lastEvent has come,
-        // or 30 seconds have passed; each dialog that opens gets fileNames typed in, when given, and button clicked.
+        // Records source's events and makes the call in a message loop until lastEvent (30 s at most),
+        // typing fileNames, when given, into each dialog and clicking button.
         private void Run<T>(T source, Action<T> call, string lastEvent, string button = null, string fileNames = null)
         {
             foreach (var sourceEvent in typeof(T).GetEvents())

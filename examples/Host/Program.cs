@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace Welvotec.DocumentComponent.Host
 {
-    // Example host: does the web page's part, as Internet Explorer's page does on Windows.
+    // Example host: does the web page's part, as in Internet Explorer on Windows.
     // Usage: Host version | upload URL | edit DOWNURL UPURL
     public static class Program
     {
@@ -32,7 +32,7 @@ namespace Welvotec.DocumentComponent.Host
             component.EditFinished += (file, changed) => Finish("EditFinished", file, changed);
 
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            switch (args[0])
+            switch (args.Length > 0 ? args[0] : null)
             {
                 case "version":
                     Console.WriteLine(component.GetVersion());
@@ -43,6 +43,9 @@ namespace Welvotec.DocumentComponent.Host
                 case "edit":
                     component.Edit(args[1], args[2]);
                     break;
+                default:
+                    Console.WriteLine("Usage: Host version | upload URL | edit DOWNURL UPURL");
+                    return;
             }
             if (!done)
                 Application.Run();
