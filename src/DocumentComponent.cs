@@ -42,12 +42,12 @@ namespace Welvotec.DocumentComponent
             {
                 var uploader = new UploadHelper(url);
                 uploader.UploadFinished +=
-                    (UploadFinishedEventHandler) UploadFinishedHandler;
+                    UploadFinishedHandler;
                 uploader.UploadProgress +=
-                    (UploadProgressEventHandler) UploadProgressHandler;
+                    UploadProgressHandler;
                 uploader.UploadStarted +=
-                    (UploadStartedEventHandler) UploadStartedHandler;
-                uploader.AllUploadsFinished += (AllUploadsFinishedEventHandler) AllUploadsFinishedHandler;
+                    UploadStartedHandler;
+                uploader.AllUploadsFinished += AllUploadsFinishedHandler;
                 uploader.UploadFiles(dialog.FileNames);
             } else
             {
@@ -59,21 +59,21 @@ namespace Welvotec.DocumentComponent
         {
             var uploader = new UploadHelper(upUrl);
             uploader.UploadStarted +=
-                (UploadStartedEventHandler)UploadStartedHandler;
+                UploadStartedHandler;
             uploader.UploadFinished +=
-                (UploadFinishedEventHandler)UploadFinishedHandler;
+                UploadFinishedHandler;
             uploader.UploadProgress +=
-                (UploadProgressEventHandler)UploadProgressHandler;
+                UploadProgressHandler;
             uploader.UploadFinished +=
                 (file, num, total) => EditFinishedHandler(file, true);
 
             var editHelper = new EditHelper();
             editHelper.EditStarted +=
-                (EditStartedEventHandler)EditStartedHandler;
+                EditStartedHandler;
             editHelper.EditTimedOut +=
-                (EditTimedOutEventHandler)EditTimedOutHandler;
+                EditTimedOutHandler;
             editHelper.EditStarting +=
-                (EditStartingEventHandler)EditStartingHandler;
+                EditStartingHandler;
             editHelper.EditFinished +=
                 (file, changed) =>
                     {
@@ -99,9 +99,9 @@ namespace Welvotec.DocumentComponent
                     };
 
             var downloader = new DownloadHelper();
-            downloader.DownloadStarted += (DownloadStartedEventHandler)DownloadStartedHandler;
-            downloader.DownloadFinished += (DownloadFinishedEventHandler)DownloadFinishedHandler;
-            downloader.DownloadProgress += (DownloadProgressEventHandler)DownloadProgressHandler;
+            downloader.DownloadStarted += DownloadStartedHandler;
+            downloader.DownloadFinished += DownloadFinishedHandler;
+            downloader.DownloadProgress += DownloadProgressHandler;
             downloader.DownloadFinished += (file, num, total) => editHelper.Edit(file);
             downloader.DownloadFailed += (file, num, total) => EditFinishedHandler(file, false);
 
